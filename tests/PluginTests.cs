@@ -31,7 +31,6 @@ public class PluginTests
         IHaveArrived.Messages = new List<string>(messages);
         IHaveArrived.AnnounceArrival = announce;
         IHaveArrived.WriteFile();
-        Output.GetStringBuilder().Clear();
     }
 
     static string[] Shown()
