@@ -120,12 +120,12 @@ namespace selvevo
         [HarmonyPatch(typeof(Game), "UpdateRespawn")]
         private static void PreUpdate(ref Game __instance)
         {
-            bool firstSpawn = (bool)typeof(Game).GetField("m_firstSpawn", BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(__instance);
+            bool firstSpawn = (bool)typeof(Game).GetField("m_firstSpawn", Flags).GetValue(__instance);
             if (firstSpawn)
             {
                 // Clearing the game's first-spawn flag stops the game's own first-spawn handling
                 // for that session; the mod keeps its own flag instead.
-                typeof(Game).GetField("m_firstSpawn", BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(__instance, false);
+                typeof(Game).GetField("m_firstSpawn", Flags).SetValue(__instance, false);
                 FirstLogin = true;
             }
         }
